@@ -31,7 +31,7 @@ namespace MapRenderer
         const int SANDWORM_INDEX = 20;
         const int SPAWN_POINT_INDEX = 23;
         const int SPICE_BLOOM_INDEX = 45;
-        const string WINDOW_TITLE = "Dune 2000 Map Renderer";
+        internal const string WINDOW_TITLE = "Dune 2000 Map Renderer";
 
         /// <summary>
         /// Collects special indexes that matched no structure and no known marker, each recorded
