@@ -403,10 +403,10 @@ namespace MapRenderer
             int fO = 0;
             if (x > 0 && IsWallCompatible(map.SpecialIndexes[x - 1, y])) fO += 1;
             if (y > 0 && IsWallCompatible(map.SpecialIndexes[x, y - 1])) fO += 2;
-            // The right and lower checks stop two cells short of the edge, so the last column and
-            // row never count their right or lower neighbour.
-            if (x < map.Width - 2 && IsWallCompatible(map.SpecialIndexes[x + 1, y])) fO += 4;
-            if (y < map.Height - 2 && IsWallCompatible(map.SpecialIndexes[x, y + 1])) fO += 8;
+            // The right and lower checks stop at the edge, where the last column and row have no
+            // right or lower neighbour.
+            if (x < map.Width - 1 && IsWallCompatible(map.SpecialIndexes[x + 1, y])) fO += 4;
+            if (y < map.Height - 1 && IsWallCompatible(map.SpecialIndexes[x, y + 1])) fO += 8;
             return fO;
         }
 
