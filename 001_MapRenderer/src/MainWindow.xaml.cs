@@ -315,8 +315,8 @@ namespace MapRenderer
 
             // Bitmap is now made. Let's save it to a stream for this Image control.
             renderedBitmap.Save(ms, ImageFormat.Png);
-            // The memory stream is not rewound after saving; the image is assigned from that
-            // stream as it stands.
+            // Rewind the memory stream so that the image is read from its start.
+            ms.Position = 0;
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             bitmapImage.StreamSource = ms;
