@@ -24,12 +24,18 @@ namespace TileSetConverter
 
         public Palette(string paletteFilename)
         {
-            System.IO.FileStream fs = new System.IO.FileStream(paletteFilename, System.IO.FileMode.Open);
+            System.IO.FileStream fs = new System.IO.FileStream(paletteFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             System.IO.BinaryReader br = new System.IO.BinaryReader(fs);
-            for (int i = 0; i < 256; i++)
-                this.palette[i] = ReadColor(br);
-            br.Close();
-            fs.Close();
+            try
+            {
+                for (int i = 0; i < 256; i++)
+                    this.palette[i] = ReadColor(br);
+            }
+            finally
+            {
+                br.Close();
+                fs.Close();
+            }
 
         }
         private System.Drawing.Color ReadColor(System.IO.BinaryReader br)

@@ -29,17 +29,21 @@ namespace TileSetConverter
             this.filepath = filepath;
             this.palette = new Palette(paletteFilename);
 
-            // OpenOrCreate means a missing file gets created empty, and the first ReadByte then
-            // throws EndOfStreamException instead of FileNotFoundException.
-            br = new System.IO.BinaryReader(System.IO.File.Open(filepath, System.IO.FileMode.OpenOrCreate));
+            // The file is opened for reading only; a missing file throws FileNotFoundException.
+            br = new System.IO.BinaryReader(System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read));
             tiles = new List<TileSetTile>();
 
-            for (int t = 0; t < 800; t++)
+            try
             {
-                tiles.Add(ReadBlock());
+                for (int t = 0; t < 800; t++)
+                {
+                    tiles.Add(ReadBlock());
+                }
             }
-
-            br.Close();
+            finally
+            {
+                br.Close();
+            }
         }
         private TileSetTile ReadBlock()
         {
