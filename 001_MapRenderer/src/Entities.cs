@@ -24,27 +24,32 @@ namespace MapRenderer
             FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
             BinaryReader reader = new BinaryReader(fs);
 
-            //Read Header
-            Width = reader.ReadUInt16();
-            Height = reader.ReadUInt16();
-
-            // Arrays are indexed by x first, then y, which matches the renderer's lookups.
-            TilesetIndexes = new int[Width, Height];
-            SpecialIndexes = new int[Width, Height];
-
-            // Load in all the indexes...thank goodness for 2 byte length numbers here! :D
-            for (int y = 0; y < Height; y++)
+            try
             {
-                for (int x = 0; x < Width; x++)
+                //Read Header
+                Width = reader.ReadUInt16();
+                Height = reader.ReadUInt16();
+
+                // Arrays are indexed by x first, then y, which matches the renderer's lookups.
+                TilesetIndexes = new int[Width, Height];
+                SpecialIndexes = new int[Width, Height];
+
+                // Load in all the indexes...thank goodness for 2 byte length numbers here! :D
+                for (int y = 0; y < Height; y++)
                 {
-                    TilesetIndexes[x, y] = reader.ReadUInt16();
-                    SpecialIndexes[x, y] = reader.ReadUInt16();
+                    for (int x = 0; x < Width; x++)
+                    {
+                        TilesetIndexes[x, y] = reader.ReadUInt16();
+                        SpecialIndexes[x, y] = reader.ReadUInt16();
+                    }
                 }
             }
-
-            // Close the filestream
-            reader.Close();
-            fs.Close();
+            finally
+            {
+                // Close the filestream, also when a read throws
+                reader.Close();
+                fs.Close();
+            }
         }
     }
 

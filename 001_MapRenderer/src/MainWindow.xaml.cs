@@ -167,13 +167,14 @@ namespace MapRenderer
             
             // 1. Load up files
             Map map = new Map(mapFilename);
-            // Sheets are loaded from the working directory on every render and are never disposed.
+            // Sheets are loaded from the working directory on every render and disposed after it.
             Bitmap structuresBitmap = new Bitmap("structures.png");
             Bitmap bitmapMiscObjects = new Bitmap("misc_objects.png");
             Bitmap bitmapTileset = new Bitmap("tilesets/" + tilesetComboBox.SelectedValue.ToString() + ".bmp");
 
             // 2. Create the Bitmap
-            // Create a bitmap in memory during this period
+            // Create a bitmap in memory during this period, releasing the previous render
+            if (renderedBitmap != null) renderedBitmap.Dispose();
             renderedBitmap = new Bitmap(map.Width * 32, map.Height * 32);
 
             // Create a memory stream to hand the rendered bitmap over to the Image control.
@@ -315,6 +316,9 @@ namespace MapRenderer
 
             // Bitmap is now made. Let's save it to a stream for this Image control.
             renderedBitmap.Save(ms, ImageFormat.Png);
+            structuresBitmap.Dispose();
+            bitmapMiscObjects.Dispose();
+            bitmapTileset.Dispose();
             // Rewind the memory stream so that the image is read from its start.
             ms.Position = 0;
             BitmapImage bitmapImage = new BitmapImage();
