@@ -26,24 +26,24 @@ namespace TileSetConverter
         /// The header must be at least 29 bytes long. Multi-byte fields are read with BitConverter,
         /// which uses machine byte order and matches BinaryReader only on little-endian hosts.
         /// </summary>
-        public TileSetTile(Bitmap p1, byte[] p2)
+        public TileSetTile(Bitmap bitmap, byte[] header)
         {
-            bitmap = p1;
+            this.bitmap = bitmap;
             // Replaces the default 29-byte array, so the header always refers to the array that
             // was passed in.
-            header = p2;
+            this.header = header;
 
-            this.id = p2[ 0];
-            this.width = BitConverter.ToInt32(p2, 1);
-            this.height = BitConverter.ToInt32(p2, 5);
-            this.xOffset = BitConverter.ToInt32(p2, 9);
-            this.yOffset = BitConverter.ToInt32(p2, 13);
-            this.imageHandle = BitConverter.ToInt32(p2, 17);
-            this.paletteHandle = BitConverter.ToInt32(p2, 21);
-            this.bitsPerPixel = p2[ 25];
-            this.frameWidth = p2[26];
-            this.frameHeight = p2[27];
-            this.alignment = p2[28];
+            this.id = header[0];
+            this.width = BitConverter.ToInt32(header, 1);
+            this.height = BitConverter.ToInt32(header, 5);
+            this.xOffset = BitConverter.ToInt32(header, 9);
+            this.yOffset = BitConverter.ToInt32(header, 13);
+            this.imageHandle = BitConverter.ToInt32(header, 17);
+            this.paletteHandle = BitConverter.ToInt32(header, 21);
+            this.bitsPerPixel = header[25];
+            this.frameWidth = header[26];
+            this.frameHeight = header[27];
+            this.alignment = header[28];
         }
     }
 }
