@@ -40,17 +40,11 @@ namespace TileSetConverter
         }
         private System.Drawing.Color ReadColor(System.IO.BinaryReader br)
         {
-            byte colR = br.ReadByte();
             // Scales 0-63 up to 0-255, so 63 gives 255 and 32 gives 129.5, which rounds to 130;
             // input above 63 goes past 255 and makes Convert.ToByte throw OverflowException.
-            float temp = (255.0f / 63.0f) * colR;
-            byte colorR = Convert.ToByte(temp);
-            colR = br.ReadByte();
-            temp = (255.0f / 63.0f) * colR;
-            byte colorG = Convert.ToByte(temp);
-            colR = br.ReadByte();
-            temp = (255.0f / 63.0f) * colR;
-            byte colorB = Convert.ToByte(temp);
+            byte colorR = Convert.ToByte((255.0f / 63.0f) * br.ReadByte());
+            byte colorG = Convert.ToByte((255.0f / 63.0f) * br.ReadByte());
+            byte colorB = Convert.ToByte((255.0f / 63.0f) * br.ReadByte());
             return System.Drawing.Color.FromArgb(colorR, colorG, colorB);
         }
         /// <summary>

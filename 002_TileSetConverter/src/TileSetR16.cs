@@ -62,10 +62,7 @@ namespace TileSetConverter
             {
                 for (int x = 0; x < width; x++)
                 {
-                    ushort currentShort = 0;
-
-
-                    currentShort = br.ReadUInt16();
+                    ushort currentShort = br.ReadUInt16();
 
                     // Bit 15 is ignored on read and always written as 0 on save.
                     byte red = (byte)((currentShort >> 10) & 0x1F);
@@ -107,10 +104,9 @@ namespace TileSetConverter
                     byte red = (byte)(c.R / 8);
                     byte green = (byte)(c.G / 8);
                     byte blue = (byte)(c.B / 8);
-                    UInt16 newColor = 0x0000;
                     // Builds the value red << 10 | green << 5 | blue, the same layout ReadBlock
                     // decodes.
-                    newColor = red;
+                    UInt16 newColor = red;
                     newColor <<= 5;
                     newColor |= green;
                     newColor <<= 5;
