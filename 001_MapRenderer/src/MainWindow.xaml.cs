@@ -200,9 +200,8 @@ namespace MapRenderer
                     else
                     {
                         // The tileset sheet is 20 tiles wide; index 47 maps to column 7, row 2.
-                        // The constant used here also equals 20.
-                        int indFrameX = map.TilesetIndexes[x, y] % SANDWORM_INDEX;
-                        int indFrameY = (int)Math.Floor((double)(map.TilesetIndexes[x, y] / 20.0));
+                        int indFrameX = map.TilesetIndexes[x, y] % 20;
+                        int indFrameY = (int)Math.Floor(map.TilesetIndexes[x, y] / 20.0);
 
                         CopyRegionIntoImage(bitmapTileset, new Rectangle(indFrameX * 32, indFrameY * 32, 32, 32), ref renderedBitmap, new Rectangle(x * 32, y * 32, 32, 32));
                     }
@@ -333,7 +332,7 @@ namespace MapRenderer
             // pixels".
             statusBarLabel.Content = string.Format("{0}x{1} - {2}x{3} pixels", map.Width, map.Height, 32 * map.Width, 32 * map.Height);
 
-            Title = Path.GetFileNameWithoutExtension(currentFilename) + " - Dune 2000 Map Renderer";
+            Title = Path.GetFileNameWithoutExtension(currentFilename) + " - " + WINDOW_TITLE;
 
             Mouse.OverrideCursor = null;
         }
@@ -426,7 +425,7 @@ namespace MapRenderer
             dlg.Filter = "Dune 2000 map files (*.map)|*.map";
             bool? result = dlg.ShowDialog();
             // Did user canccel the op?
-            if (result == true && true == result)
+            if (result == true)
             {
                 // Nope!
                 LoadMap(dlg.FileName, true);
@@ -460,7 +459,7 @@ namespace MapRenderer
             // rendered bitmap.
             saveDialog.FileName = Path.GetFileNameWithoutExtension(currentFilename);
             bool? result = saveDialog.ShowDialog();
-            if (result == true && true == result)
+            if (result == true)
             {
                 // Export it
                 renderedBitmap.Save(saveDialog.FileName, ImageFormat.Png);
