@@ -254,9 +254,9 @@ namespace MapRenderer
                             {
                                 //1. Walls are really interesting with their offsets so we need to figure those calculations out here
                                 int adjYOffs = 0;
-                                int adjXOffs = 0;
+                                int adjHeight = 0;
                                 int adjMarginLeft = 0;
-                                int adjMarginTop = 0;
+                                int adjWidth = 0;
                                 // Overflow modes shift and resize the copy region. Mode 1 starts
                                 // 16 pixels higher and is 16 pixels taller; mode 2 is 16 pixels
                                 // shorter; mode 3 moves 4 pixels up and left and grows by 8 each
@@ -264,19 +264,19 @@ namespace MapRenderer
                                 if (foundStructure.overfl == 1)
                                 {
                                     adjYOffs = -16;
-                                    adjXOffs = 16;
+                                    adjHeight = 16;
                                 }
                                 else if (foundStructure.overfl == 2)
                                 {
-                                    adjXOffs = -16;
+                                    adjHeight = -16;
                                 }
                                 else if (foundStructure.overfl == 3)
                                 {
                                     adjYOffs = -4;
                                     adjMarginLeft = -4;
 
-                                    adjMarginTop = 8;
-                                    adjXOffs = 8;
+                                    adjWidth = 8;
+                                    adjHeight = 8;
                                 }
                                 // Each column of a row is a separate 128-pixel vertical band, so
                                 // column 3 starts 384 pixels down.
@@ -293,10 +293,10 @@ namespace MapRenderer
                                 //Copy the bitmap
                                 CopyRegionIntoImage(structuresBitmap,
                                     new Rectangle((foundStructure.offs_x + adjMarginLeft), (foundStructure.offs_y + 32 + fcOffs + adjYOffs),  //x and y to grab from (both adjusted for wall offsets)
-                                    (foundStructure.size_x + adjMarginTop), (foundStructure.size_y + adjXOffs)), //size (note that this is backwards!)
+                                    (foundStructure.size_x + adjWidth), (foundStructure.size_y + adjHeight)), //size
                                     ref renderedBitmap,
                                     new Rectangle((x * 32) + adjMarginLeft, (y * 32) + adjYOffs, ////x and y to draw on the map image (adjusted for wall offsets)
-                                    (foundStructure.size_x + adjMarginTop), (foundStructure.size_y + adjXOffs))); //size
+                                    (foundStructure.size_x + adjWidth), (foundStructure.size_y + adjHeight))); //size
                             }
                             else if (specialIndex != THIN_SPICE_INDEX &&
                                 specialIndex != THICK_SPICE_INDEX &&
